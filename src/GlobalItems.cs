@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using Calranex.Utility;
-using Calranex.Utility.ConnectionAccessDatabase;
-using Calranex.Utility.Ucxn;
 
 namespace Calranex.Unity.Connection.UserDataDump
 {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
-using Calranex.UnityConnectionServerConfig;
 using Calranex.Utility;
 
 namespace Calranex.Unity.Connection.UserDataDump

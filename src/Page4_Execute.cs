@@ -108,7 +108,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             this.buttonCancel = new System.Windows.Forms.Button();
             this.contextMenuStrip.SuspendLayout();
             this.SuspendLayout();
-            this.buttonGO.Image = global::My.Resources.Resources.go_24;
+            this.buttonGO.Image = My.Resources.Resources.go_24;
             this.buttonGO.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.buttonGO.Location = new System.Drawing.Point(14, 58);
             this.buttonGO.Name = "buttonGO";
@@ -137,7 +137,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             this.Label1.TabIndex = 18;
             this.Label1.Text = "Progress:";
             this.buttonOptions.ContextMenuStrip = this.contextMenuStrip;
-            this.buttonOptions.Image = global::My.Resources.Resources.gear_24;
+            this.buttonOptions.Image = My.Resources.Resources.gear_24;
             this.buttonOptions.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.buttonOptions.Location = new System.Drawing.Point(120, 58);
             this.buttonOptions.Name = "buttonOptions";
@@ -225,7 +225,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             this.mnuSaveSettings.Text = "Save Settings";
             this.mnuSaveSettings.Click += new System.EventHandler(this.MnuSaveSettings_Click);
             this.buttonCancel.ContextMenuStrip = this.contextMenuStrip;
-            this.buttonCancel.Image = global::My.Resources.Resources.x_24;
+            this.buttonCancel.Image = My.Resources.Resources.x_24;
             this.buttonCancel.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.buttonCancel.Location = new System.Drawing.Point(227, 58);
             this.buttonCancel.Name = "buttonCancel";
