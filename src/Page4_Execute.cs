@@ -1626,16 +1626,16 @@ namespace Calranex.Unity.Connection.UserDataDump
         {
             //Convert to RegEx string
             //? = single digit - replace with dot (.)
+            //* = any digits - replace with dot star (.*)
             //+ is only legal value in transfer string by itself - must escape
             var modifiedRestrictionPattern = pRestrictionPattern.Replace("?",
-                ".");
+                ".").Replace("*", ".*");
 
             modifiedRestrictionPattern = modifiedRestrictionPattern.Replace("+", @"\+");
             try
             {
-                //Prepend @ to the pattern
                 var regexRestriction =
-                    new Regex("@" + modifiedRestrictionPattern);
+                    new Regex(modifiedRestrictionPattern);
 
                 // Match is unanchored, so the pattern only has to occur somewhere in the transfer
                 // string. True means the caller goes on to apply that pattern's Blocked flag.
