@@ -711,17 +711,17 @@ namespace Calranex.Unity.Connection.UserDataDump
         }
 
         /// <summary>
-        /// Column names here differ in case from the SQL aliases and the CSV table. The grid's name
-        /// lookup ignores case, so both sources resolve. With 0 or 1 rows the select-all box is
-        /// hidden and no styling, sort or width fill is applied.
+        /// Columns are looked up by their lower-case names, as both the server's results and the CSV
+        /// table name them: Mono's grid matches column names with their case. With 0 or 1 rows the
+        /// select-all box is hidden and no styling, sort or width fill is applied.
         /// </summary>
         private void UpdateGridDisplay()
         {
             dataGridViewUsers.Columns["selected"].HeaderText = " ";
-            dataGridViewUsers.Columns["FirstName"].HeaderText = @"First Name";
-            dataGridViewUsers.Columns["LastName"].HeaderText = @"Last Name";
-            dataGridViewUsers.Columns["DisplayName"].HeaderText = @"Display Name";
-            dataGridViewUsers.Columns["DTMFAccessID"].HeaderText = @"Extension";
+            dataGridViewUsers.Columns["firstname"].HeaderText = @"First Name";
+            dataGridViewUsers.Columns["lastname"].HeaderText = @"Last Name";
+            dataGridViewUsers.Columns["displayname"].HeaderText = @"Display Name";
+            dataGridViewUsers.Columns["dtmfaccessid"].HeaderText = @"Extension";
             dataGridViewUsers.Columns["objectid"].Visible = false;
             dataGridViewUsers.Columns["locationobjectid"].Visible = false;
             if (dataGridViewUsers.Rows.Count > 1)
@@ -730,7 +730,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 dataGridViewUsers.ColumnHeadersHeightSizeMode =
                     DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
                 dataGridViewUsers.ColumnHeadersDefaultCellStyle.Font = new Font(dataGridViewUsers.Font, FontStyle.Bold);
-                dataGridViewUsers.Sort(dataGridViewUsers.Columns["Alias"], ListSortDirection.Ascending);
+                dataGridViewUsers.Sort(dataGridViewUsers.Columns["alias"], ListSortDirection.Ascending);
                 // The select-all checkbox is placed over the header cell of the frozen "selected"
                 // column, 5 pixels in from the grid's corner.
                 checkSelectAll.Top = dataGridViewUsers.Top + 5;

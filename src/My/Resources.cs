@@ -9,7 +9,7 @@ namespace Calranex.Unity.Connection.UserDataDump.My.Resources
     internal static class Resources
     {
         private static readonly ResourceManager ResourceManager =
-            new ResourceManager("Calranex.Unity.Connection.UserDataDump.My.Resources.Resources", typeof(Resources).Assembly);
+            new ResourceManager("Calranex.Unity.Connection.UserDataDump.My.Resources", typeof(Resources).Assembly);
 
         internal static Bitmap binoculares_24 => (Bitmap)ResourceManager.GetObject("binoculares_24");
         internal static Bitmap more_24 => (Bitmap)ResourceManager.GetObject("more_24");
