@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
+using Calranex.Utility;
 
 namespace Calranex.Unity.Connection.UserDataDump
 {
@@ -105,6 +106,43 @@ namespace Calranex.Unity.Connection.UserDataDump
             buttonNext.Location = new Point(buttonExit.Left - 108, buttonExit.Top);
             buttonPrevious.Location = new Point(buttonNext.Left - 106, buttonExit.Top);
             base.OnLoad(e);
+        }
+
+        /// <summary>
+        /// In a silent run (Logger.SuppressPopups) a page never maps its window: Mono shows a form
+        /// even when its Load handler sets Visible to false. The page still gets its window
+        /// handles, its Load event at once and its Shown event from the message loop, which is
+        /// where the pages move on by themselves.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (value && Logger.SuppressPopups)
+            {
+                if (!_silentLoadDone)
+                {
+                    _silentLoadDone = true;
+                    CreateHandles(this);
+                    OnLoad(EventArgs.Empty);
+                    BeginInvoke(new MethodInvoker(() => OnShown(EventArgs.Empty)));
+                }
+                value = false;
+            }
+            base.SetVisibleCore(value);
+        }
+
+        private bool _silentLoadDone;
+
+        /// <summary>
+        /// Creates the handles of a hidden control and its children, so Invoke works from worker
+        /// threads.
+        /// </summary>
+        private static void CreateHandles(Control pControl)
+        {
+            var pHandle = pControl.Handle;
+            foreach (Control pChild in pControl.Controls)
+            {
+                CreateHandles(pChild);
+            }
         }
 
         /// <summary>

@@ -3406,14 +3406,15 @@ namespace Calranex.Unity.Connection.UserDataDump
 
         /// <summary>
         /// In silent mode the page stays hidden and exports as soon as it is shown, since Load
-        /// alone would be too early.
+        /// alone would be too early. It goes through Go, so the AXL connection that item 75 needs
+        /// is made as in an interactive run.
         /// </summary>
         public void Page4_Execute_Shown(object sender, EventArgs e)
         {
             if (Logger.SuppressPopups)
             {
                 Visible = false;
-                DoExport();
+                ButtonGo_Click(sender, e);
             }
         }
 

@@ -46,8 +46,12 @@ namespace Calranex.Utility
                         }
                     }
                 }
-                LoggingStartTime = DateTime.Now;
-                var pFileName = Path.Combine(pFolder, string.Format("{0}_{1}_{2:yyyyMMdd_HHmmss_fff}.log", pLogName, pServerName, LoggingStartTime));
+                // The run's start: the first log of the process, not a later one such as the e-mail step's.
+                if (MostRecentLogFileName == "")
+                {
+                    LoggingStartTime = DateTime.Now;
+                }
+                var pFileName = Path.Combine(pFolder, string.Format("{0}_{1}_{2:yyyyMMdd_HHmmss_fff}.log", pLogName, pServerName, DateTime.Now));
                 lock (LogLock)
                 {
                     _logWriter = new StreamWriter(pFileName, true) { AutoFlush = true };
