@@ -1,2 +1,0 @@
-using System; using System.Windows.Forms; using Xunit;
-public class Probe { [Fact] public void Where() { Console.WriteLine("EXE=" + Application.ExecutablePath + " BASE=" + AppDomain.CurrentDomain.BaseDirectory + " CWD=" + Environment.CurrentDirectory); System.IO.File.WriteAllText("/tmp/probe.txt", "EXE=" + Application.ExecutablePath + "\nBASE=" + AppDomain.CurrentDomain.BaseDirectory + "\nCWD=" + Environment.CurrentDirectory + "\nSTA=" + System.Threading.Thread.CurrentThread.GetApartmentState()); } }
