@@ -571,6 +571,9 @@ namespace Calranex.Unity.Connection.UserDataDump
 
             try
             {
+                // The open forms are closed and disposed while GDI+ is still up; left to their
+                // finalizers, Mono disposes them after GDI+ has shut down and the process fails.
+                Application.Exit();
                 // Exit terminates the process, so nothing after this call runs on success.
                 Environment.Exit(0);
             }
