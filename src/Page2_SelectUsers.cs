@@ -841,6 +841,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 }
                 dataGridViewUsers.DataSource = null;
                 checkSelectAll.Visible = false;
+                checkSelectAll.Checked = false;
                 // From here on the previous grid contents are gone, even if the header turns out
                 // to be invalid.
                 InitalizeCsvDataTable();
@@ -953,9 +954,9 @@ namespace Calranex.Unity.Connection.UserDataDump
                         }
                         catch (MalformedLineException)
                         {
-                            // After a malformed line, fields still holds the previous row, so that
-                            // row's values are what gets logged here.
-                            logger.LogAsCsv(fields, @"Invalid line format");
+                            // The parser keeps the text of the line it could not read.
+                            badRows++;
+                            logger.LogAsCsv(new[] { csvParser.ErrorLine }, @"Invalid line format");
                         }
                     }
                     logger.StopLogging();

@@ -424,7 +424,7 @@ namespace Calranex.Unity.Connection.UserDataDump
 
         /// <summary>
         /// The header uses the same CheckedItems order as the data lines, with quoting suppressed
-        /// so multi-column header strings pass through as given.
+        /// so multi-column header strings pass through as given, their commas made tabs in tab mode.
         /// </summary>
         private void OutputHeaderLine()
         {
@@ -434,7 +434,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 var currentItem =
                     (ItemsSettingsAccessDatabaseFunctions.ConnectionItemObject)
                     Page3_SelectOutputItems.Default.chkListItems.CheckedItems[i];
-                AddItemToOutputLine(currentItem.HeaderString, true);
+                AddItemToOutputLine(menuCSVOptionsSeperateItemsWithCommas.Checked ? currentItem.HeaderString : currentItem.HeaderString.Replace(",", "\t"), true);
             }
 
             _csvOutputFile.Log(_csvOutputLine.ToString());

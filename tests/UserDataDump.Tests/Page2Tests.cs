@@ -116,12 +116,22 @@ namespace UserDataDump.Tests
         [InlineData("alias,extension,x\njsmith,1001,a\nlchen\n", "+jsmith", "1 rows that were malformed", "lchen,Invalid column count")]
         [InlineData("alias\njsmith\nnobody\n", "+jsmith", "1 rows that were malformed", "nobody,No match found")]
         [InlineData("alias,extension\njsmith,1002\n", "", "1 rows that were malformed", "jsmith,1002,More than one match found")]
+        [InlineData("alias,extension\njsmith,1001\n\"lchen\"x,1003\nmgarcia,1002\n", "+jsmith +mgarcia", "1 rows that were malformed", "\"\"\"lchen\"\"x,1003\",Invalid line format")]
         [InlineData("name\njsmith\n", "", "No ALIAS or EXTENSION column found", null)]
         public void Page2_CsvImportFindsEachRowsUserAndKeepsTheFailures(string pCsv, string pRows, string pReport, string pFailure)
         {
             var pDir = Env.Temp();
             File.WriteAllText(Path.Combine(pDir, "users.csv"), pCsv);
-            var p = Way("Users in this CSV file", f => f.textGeneric.Text = Path.Combine(pDir, "users.csv"));
+            // a first import leaves select-all ticked; the rows of this one come in ticked too
+            var pFirst = Path.Combine(Env.Temp(), "first.csv");
+            File.WriteAllText(pFirst, "alias\nadubois\n");
+            var p = Way("Users in this CSV file", f =>
+            {
+                f.textGeneric.Text = pFirst;
+                f.ButtonAddUsersToGrid_Click(null, EventArgs.Empty);
+                Ui.Boxes();
+                f.textGeneric.Text = Path.Combine(pDir, "users.csv");
+            });
 
             Assert.Equal(pRows, Env.Rows(p.GridSubscribers));
             Assert.Contains(pReport, string.Join("|", Ui.Boxes()));

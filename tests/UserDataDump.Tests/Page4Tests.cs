@@ -55,15 +55,27 @@ namespace UserDataDump.Tests
         }
 
         [Theory]
-        [InlineData(0, "41-6C")]
-        [InlineData(1, "EF-BB-BF-41")]
-        [InlineData(2, "FF-FE-41-00")]
-        public void Job5_GoWritesAHeaderAndALinePerTickedUserInTheChosenFormat(int pFormat, string pStart)
+        [InlineData(0, "41-6C", "Alias, DisplayName|jsmith, John Smith|lchen, Li Chen")]
+        [InlineData(1, "EF-BB-BF-41", "Alias, DisplayName|jsmith, John Smith|lchen, Li Chen")]
+        // with tabs a multi-column item's header names are tab-separated as its values are
+        [InlineData(2, "FF-FE-41-00", "Alias\tBusyActionRule1\tBusyActionRule2\tBusyActionRule3|jsmith\t2\t0\t1|lchen\t2\t0\t1")]
+        public void Job5_GoWritesAHeaderAndALinePerTickedUserInTheChosenFormat(int pFormat, string pStart, string pLines)
         {
-            var pCsv = Go(pFormat, "jsmith lchen", new[] { 2, 19 });
+            var pCommas = (ToolStripMenuItem)Ui.Get(() => Priv.Get(P4, "menuCSVOptionsSeperateItemsWithCommas"));
+            var pTabs = pLines.Contains("\t");
+            Ui.Do(() => pCommas.Checked = !pTabs);
+            string pCsv;
+            try
+            {
+                pCsv = Go(pFormat, "jsmith lchen", pTabs ? new[] { 2, 8 } : new[] { 2, 19 });
+            }
+            finally
+            {
+                Ui.Do(() => pCommas.Checked = true);
+            }
 
             Assert.Equal(pStart, BitConverter.ToString(File.ReadAllBytes(pCsv), 0, pStart.Length / 3 + 1));
-            Assert.Equal(new[] { "Alias, DisplayName", "jsmith, John Smith", "lchen, Li Chen" }, File.ReadAllLines(pCsv));
+            Assert.Equal(pLines.Split('|'), File.ReadAllLines(pCsv));
             Assert.Equal(2, Ui.Get(() => P4.ProgressBar1.Value));
             Assert.Equal(new[] { "Complete - view log file now?", "View CSV output file now?" }, Ui.Boxes());
         }
