@@ -2,7 +2,7 @@
 -- Build: sqlite3 items.mdb < items.sql
 -- ShortDescription maps back to the constant in Items.Designer.cs (see DumpItemValuesToClipboard);
 -- ColumnName is the item's CSV header, one comma-separated name per value Page4_Execute writes.
-CREATE TABLE Items(ID INT PRIMARY KEY, ShortDescription TEXT, LongDescription TEXT, ColumnName TEXT, MinMajor INT, MinMinor INT, MinRev INT, CoResOK BOOLEAN);
+CREATE TABLE Items(ID INT PRIMARY KEY, ShortDescription TEXT COLLATE NOCASE, LongDescription TEXT COLLATE NOCASE, ColumnName TEXT COLLATE NOCASE, MinMajor INT, MinMinor INT, MinRev INT, CoResOK BOOLEAN);
 INSERT INTO Items VALUES(1, 'Address', 'The Address field of the user record, as stored (may be empty).', 'Address', 7, 0, 0, 1);
 INSERT INTO Items VALUES(2, 'Alias', 'The user''s alias, as stored on the user record.', 'Alias', 7, 0, 0, 1);
 INSERT INTO Items VALUES(3, 'All Alternate Extensions', 'Up to 9 alternate extensions of the user, each written as the extension followed by its partition name (18 columns). Unused slots are empty; beyond 9 a warning is logged and only the first 9 are written.', 'AlternateExtension1,AlternateExtension1Partition,AlternateExtension2,AlternateExtension2Partition,AlternateExtension3,AlternateExtension3Partition,AlternateExtension4,AlternateExtension4Partition,AlternateExtension5,AlternateExtension5Partition,AlternateExtension6,AlternateExtension6Partition,AlternateExtension7,AlternateExtension7Partition,AlternateExtension8,AlternateExtension8Partition,AlternateExtension9,AlternateExtension9Partition', 7, 0, 0, 1);

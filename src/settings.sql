@@ -1,4 +1,4 @@
-CREATE TABLE SelectedUsers (ServerName TEXT, UserObjectID TEXT);
-CREATE TABLE SelectedSettings (ServerName TEXT, SelectedSettingIDs TEXT);
-CREATE TABLE EmailNotification (SMTPServer TEXT, SMTPLogin TEXT, SMTPPassword TEXT, SMTPPort INT, Subject TEXT, FromAddress TEXT, ToAddress TEXT, EmailNotificationEnabled YESNO, UseSsl YESNO);
-CREATE TABLE ServerLogins (ServerName TEXT PRIMARY KEY, LoginName TEXT, LoginPassword TEXT);
+CREATE TABLE SelectedUsers (ServerName TEXT COLLATE NOCASE, UserObjectID TEXT COLLATE NOCASE);
+CREATE TABLE SelectedSettings (ServerName TEXT COLLATE NOCASE, SelectedSettingIDs TEXT COLLATE NOCASE);
+CREATE TABLE EmailNotification (SMTPServer TEXT COLLATE NOCASE, SMTPLogin TEXT COLLATE NOCASE, SMTPPassword TEXT COLLATE NOCASE, SMTPPort INT, Subject TEXT COLLATE NOCASE, FromAddress TEXT COLLATE NOCASE, ToAddress TEXT COLLATE NOCASE, EmailNotificationEnabled YESNO, UseSsl YESNO);
+CREATE TABLE ServerLogins (ServerName TEXT COLLATE NOCASE PRIMARY KEY, LoginName TEXT COLLATE NOCASE, LoginPassword TEXT COLLATE NOCASE);

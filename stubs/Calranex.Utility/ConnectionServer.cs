@@ -93,7 +93,7 @@ namespace Calranex.Utility
             catch (Exception ex)
             {
                 pConnection.Dispose();
-                if (ex.Message.Contains("password authentication failed"))
+                if (ex.Message.Contains("password authentication failed") || ex.Message.Contains("no password supplied"))
                 {
                     pErrorMessage = "Login failed: wrong login name or password for " + pServerName + ".";
                 }

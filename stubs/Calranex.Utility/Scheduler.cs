@@ -30,11 +30,13 @@ namespace Calranex.Utility
         public bool ScheduleNewTask(string pExePath, string pArguments, string pDescription, bool pReplaceExisting)
         {
             var pTaskFile = Path.Combine(TaskFolder, _taskName + " - " + _serverName + ".task");
-            // Under Mono the process's main module is the runtime itself; the exe then follows it.
+            // Under Mono the process's main module is the runtime itself; the exe then follows it,
+            // run with the backslash paths the README's start command allows.
             var pEntryAssembly = Assembly.GetEntryAssembly()?.Location;
+            var pCommand = "\"" + pExePath + "\" ";
             if (!string.IsNullOrEmpty(pEntryAssembly) && Path.GetFileName(pExePath) != Path.GetFileName(pEntryAssembly))
             {
-                pExePath += "\" \"" + pEntryAssembly;
+                pCommand = "env MONO_IOMAP=all " + pCommand + "\"" + pEntryAssembly + "\" ";
             }
             try
             {
@@ -47,7 +49,7 @@ namespace Calranex.Utility
                 File.WriteAllLines(pTaskFile, new[]
                 {
                     "Description=" + pDescription,
-                    "Command=\"" + pExePath + "\" " + pArguments,
+                    "Command=" + pCommand + pArguments,
                     "Created=" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
                 });
                 Logger.Log("Scheduled task recorded in " + pTaskFile, true, true);

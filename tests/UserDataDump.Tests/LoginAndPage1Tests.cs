@@ -48,6 +48,7 @@ namespace UserDataDump.Tests
 
         [Theory]
         [InlineData("localhost", "cxnadmin", "wrong", "wrong login name or password")]
+        [InlineData("localhost", "cxnadmin", "", "wrong login name or password")]
         [InlineData("127.0.0.2", "cxnadmin", "cxnadmin", "Unable to reach the database on 127.0.0.2")]
         [InlineData("localhost", " ", "cxnadmin", "Enter the server name or address and a login name.")]
         public void Job1_FailedLoginIsReportedAndTheFormStays(string pServer, string pLogin, string pPassword, string pReport)

@@ -48,6 +48,8 @@ namespace UserDataDump.Tests
             Assert.Equal(Convert.ToInt32(Env.Lite(Env.ItemsPath, "SELECT COUNT(*) FROM Items WHERE MinMajor * 10000 + MinMinor * 100 + MinRev <= 120501")),
                 Ui.Get(() => p.chkListItems.Items.Count));
             Assert.Equal("2 19", Ui.Get(() => Ids(p.chkListItems, true)));
+            // sorted without regard to case, as Jet sorts
+            Assert.True(Ui.Get(() => p.chkListItems.FindStringExact("Call Manager ID") < p.chkListItems.FindStringExact("COS Name")));
             Assert.Equal(Env.Lite(Env.ItemsPath, "SELECT LongDescription FROM Items WHERE ID=2") + "\n\nColumn Header=Alias",
                 Ui.Get(() => p.textDescription.Text));
             Ui.Do(() =>
