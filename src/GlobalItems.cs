@@ -309,7 +309,11 @@ namespace Calranex.Unity.Connection.UserDataDump
                 // No saved row for this server is not an error: the list is left as it is and true
                 // is returned. Only the first row is read.
                 if (pDataReader == null || !pDataReader.Read())
+                {
+                    if (pDataReader != null)
+                        pDataReader.Dispose();
                     return true;
+                }
 
                 // The string split here mirrors the comma join in SaveItemsSelectedForOutput. An
                 // empty saved string splits into one empty entry, which fails the parse below and

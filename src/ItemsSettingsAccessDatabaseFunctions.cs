@@ -141,7 +141,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 // Final on the SQL command.
                 lItemsMdbCommand.CommandText += "  ORDER BY ShortDescription";
 
-                // The reader is never closed explicitly. It is released only when it is collected.
+                // The reader is closed once the list is filled.
                 OleDbDataReader lItemsReader;
 
                 // Get a datasource from the command and read the results into the listbox (as a ConnectionItemObject so we
@@ -172,6 +172,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                     var lConnectionItem = new ConnectionItemObject(lItemsReader["ShortDescription"].ToString(), (int)lItemsReader["ID"], lItemsReader["ColumnName"].ToString());
                     pListBox.Items.Add(lConnectionItem);
                 }
+                lItemsReader.Close();
             }
             return true;
         }
@@ -211,9 +212,12 @@ namespace Calranex.Unity.Connection.UserDataDump
                     return "";
                 }
 
-                if ((lItemReader != null) && lItemReader.Read())
+                using (lItemReader)
                 {
-                    return lItemReader[0].ToString();
+                    if ((lItemReader != null) && lItemReader.Read())
+                    {
+                        return lItemReader[0].ToString();
+                    }
                 }
                 return "";
             }
@@ -277,9 +281,12 @@ namespace Calranex.Unity.Connection.UserDataDump
                     return "";
                 }
 
-                if ((lItemMdbReader != null) && lItemMdbReader.Read())
+                using (lItemMdbReader)
                 {
-                    return lItemMdbReader[0] + Environment.NewLine + Environment.NewLine + @"Column Header=" + lListBoxItem.HeaderString;
+                    if ((lItemMdbReader != null) && lItemMdbReader.Read())
+                    {
+                        return lItemMdbReader[0] + Environment.NewLine + Environment.NewLine + @"Column Header=" + lListBoxItem.HeaderString;
+                    }
                 }
                 return "";
             }

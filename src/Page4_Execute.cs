@@ -614,7 +614,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 {
                     Logger.Log("Compressing log file and csv for emailing", true, true);
                     zipFileCreated = CompressedFiles.CompressFilesToZip(csvFileZipname, false, "",
-                        _csvOutputFile.CurrentLogFileName, Logger.MostRecentLogFileName);
+                        _csvOutputFile.CurrentLogFileName, currentDay);
                 }
                 else
                 {
@@ -724,12 +724,12 @@ namespace Calranex.Unity.Connection.UserDataDump
                 return;
             }
 
-            // The inner join on vw_Mailbox means a user with no mailbox row returns no rows.
-            // Everything below reads Rows[0] of this table.
+            // The inner join on vw_Mailbox means a user with no mailbox row returns no rows; such a
+            // user is logged and skipped, since everything below reads Rows[0] of this table.
             var sqlQuery =
                 "SELECT vw_Subscriber.*, vw_Mailbox.MailboxID, vw_Mailbox.MailboxStoreObjectId FROM vw_Subscriber INNER JOIN vw_Mailbox ON vw_Mailbox.UserObjectID=vw_Subscriber.OBjectId WHERE vw_Subscriber.ObjectId=?";
             var fetchResult = GlobalItems.CurrentConnectionServer.DatabaseFunctions.FillDataTableBlocking(sqlQuery, out _dtSubscriber, true, subscriberObjectId);
-            if (!fetchResult.Successful)
+            if (!fetchResult.Successful || _dtSubscriber.Rows.Count == 0)
             {
                 Logger.Log("(error) fetching subscriber data in ExportDataForUser on Page4_Execute using query=" + sqlQuery + "\nError=" + fetchResult.ErrorDetails, true, true);
                 return;
@@ -1721,7 +1721,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 foreach (DataRow sqlRow in sqlTable.Rows)
                 {
                     cntNotificationDevicesLogged++;
-                    if (cntNotificationDevicesLogged >= 10)
+                    if (cntNotificationDevicesLogged > 10)
                     {
                         return;
                     }
@@ -1753,7 +1753,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 foreach (DataRow sqlRow in sqlTable.Rows)
                 {
                     cntNotificationDevicesLogged++;
-                    if (cntNotificationDevicesLogged >= 10)
+                    if (cntNotificationDevicesLogged > 10)
                     {
                         return;
                     }
@@ -1786,7 +1786,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 foreach (DataRow sqlRow in sqlTable.Rows)
                 {
                     cntNotificationDevicesLogged++;
-                    if (cntNotificationDevicesLogged >= 10)
+                    if (cntNotificationDevicesLogged > 10)
                     {
                         return;
                     }
@@ -1818,7 +1818,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 foreach (DataRow sqlRow in sqlTable.Rows)
                 {
                     cntNotificationDevicesLogged++;
-                    if (cntNotificationDevicesLogged >= 10)
+                    if (cntNotificationDevicesLogged > 10)
                     {
                         return;
                     }
@@ -1851,7 +1851,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                     foreach (DataRow sqlRow in sqlTable.Rows)
                     {
                         cntNotificationDevicesLogged++;
-                        if (cntNotificationDevicesLogged >= 10)
+                        if (cntNotificationDevicesLogged > 10)
                         {
                             return;
                         }
@@ -1976,7 +1976,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                         fetchResult.ErrorDetails, true, true);
                     AddItemToOutputLine("(error)");
                     AddItemToOutputLine("(error)");
-                    return;
+                    continue;
                 }
 
 
@@ -2065,6 +2065,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 {
                     Logger.Log("(error) more than 12 menu entries found for this user - processing first 12 only", true,
                         true);
+                    break;
                 }
 
                 //Could be one of 2 types - action directly, or investiage the conversation as well.
@@ -2263,6 +2264,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             catch (Exception ex)
             {
                 Logger.Log("(error) in GetValue_Days_Till_Next_PW_Change:" + ex.Message, true, true);
+                AddItemToOutputLine("(error)");
             }
             finally
             {

@@ -9,6 +9,8 @@ namespace Calranex.Utility
     /// <summary>
     /// The program's log: one file at a time in the Logs folder beside the exe, optionally mirrored
     /// to a RichTextBox. Lines that begin "(error)" or "(warning)" are counted for the whole run.
+    /// CurrentLogFileName is the open log ("" once stopped); MostRecentLogFileName is the last one
+    /// started, open or not.
     /// </summary>
     public static class Logger
     {
@@ -56,6 +58,7 @@ namespace Calranex.Utility
                 {
                     _logWriter = new StreamWriter(pFileName, true) { AutoFlush = true };
                     CurrentLogFileName = pFileName;
+                    MostRecentLogFileName = pFileName;
                 }
                 return true;
             }
@@ -76,7 +79,6 @@ namespace Calranex.Utility
                 }
                 _logWriter.Dispose();
                 _logWriter = null;
-                MostRecentLogFileName = CurrentLogFileName;
                 CurrentLogFileName = "";
             }
         }

@@ -115,6 +115,28 @@ namespace UserDataDump.Tests
             }
         }
 
+        [Theory]
+        // lchen has no pager: its two cells are (error) and the devices after it still follow
+        [InlineData("UPDATE vw_NotificationDevice SET DeviceName='x-Pager' WHERE DeviceName='Pager' AND SubscriberObjectID=?",
+            "UPDATE vw_NotificationDevice SET DeviceName='Pager' WHERE DeviceName='x-Pager' AND SubscriberObjectID=?",
+            5, "lchen, 0, , 1, 1003, (error), (error), 1, 5035550103, 0, li.chen@example.com, 1, li.chen@example.com")]
+        // lchen has no mailbox: he is logged and left out, and the export ends
+        [InlineData("UPDATE vw_Mailbox SET UserObjectID='x-'||UserObjectID WHERE UserObjectID=?",
+            "UPDATE vw_Mailbox SET UserObjectID=substr(UserObjectID, 3) WHERE UserObjectID='x-'||?", 2, "jsmith")]
+        public void Page4_AUserMissingARowKeepsTheLinesWhole(string pHide, string pRestore, int pItem, string pLastLine)
+        {
+            var id = Env.Id("lchen");
+            Env.Sql(pHide, id);
+            try
+            {
+                Assert.Equal(pLastLine, File.ReadAllLines(Go(0, "jsmith lchen", new[] { 2, pItem })).Last());
+            }
+            finally
+            {
+                Env.Sql(pRestore, id);
+            }
+        }
+
         /// <summary>What the action adds to an empty output line.</summary>
         static string Line(Action<Page4_Execute> pAction)
         {

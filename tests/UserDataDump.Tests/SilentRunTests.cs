@@ -99,6 +99,8 @@ namespace UserDataDump.Tests
                     g.Columns.Add("selected", "");
                     g.Columns.Add("ObjectID", "");
                     g.Rows.Add(true, Env.Id("jsmith"));
+                    // a user deleted since: an error in the run, so the log goes into the zip too
+                    g.Rows.Add(true, "a1000000-0000-4000-8000-0000000000ff");
                     Assert.True(ExtendedSettingsAccessDatabaseFunctions.SaveUsersSelectedForOutput(Env.Server, g));
                     var l = new CheckedListBox();
                     ItemsSettingsAccessDatabaseFunctions.PopulateListBoxWithOutputItems(GlobalItems.CurrentConnectionServer, l);
@@ -186,8 +188,13 @@ namespace UserDataDump.Tests
             var pAt = pLines.FindIndex(l => l.Contains("name=") && l.ToUpper().Contains(".ZIP"));
             var pZip = Convert.FromBase64String(string.Concat(pLines.Skip(pAt).SkipWhile(l => l.Length > 0).Skip(1).TakeWhile(l => !l.StartsWith("--"))));
             using (var z = new ZipArchive(new MemoryStream(pZip)))
-            using (var e = new StreamReader(z.Entries.Single(x => x.Name.StartsWith("CSV_Output_localhost_")).Open()))
-                Assert.Equal(_run.Csv.Single(), e.ReadToEnd());
+            {
+                using (var e = new StreamReader(z.Entries.Single(x => x.Name.StartsWith("CSV_Output_localhost_")).Open()))
+                    Assert.Equal(_run.Csv.Single(), e.ReadToEnd());
+                // the export's log, not the e-mail step's
+                using (var e = new StreamReader(z.Entries.Single(x => x.Name.EndsWith(".log")).Open()))
+                    Assert.Contains("Processing output for user Alias=jsmith", e.ReadToEnd());
+            }
         }
 
         [Fact]
