@@ -3374,7 +3374,8 @@ namespace Calranex.Unity.Connection.UserDataDump
             Logger.AttachRichTextEditControl(textProgress);
 
             // The AXL login is checked up front only when item 75 is selected. On failure the
-            // buttons are restored and no export starts.
+            // buttons are restored and no export starts; a silent run, with no one to press them,
+            // exits.
             if (ItemsSettingsAccessDatabaseFunctions.IsItemIdChecked(
                 Page3_SelectOutputItems.Default.chkListItems, 75)) //75 = Call Manager ID Sync State
             {
@@ -3395,6 +3396,10 @@ namespace Calranex.Unity.Connection.UserDataDump
                     buttonExit.Enabled = true;
                     buttonPrevious.Enabled = true;
 
+                    if (Logger.SuppressPopups)
+                    {
+                        GlobalItems.FinalExit(false);
+                    }
                     return;
                 }
             }

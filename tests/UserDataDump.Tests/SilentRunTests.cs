@@ -214,6 +214,21 @@ namespace UserDataDump.Tests
         }
 
         [Fact]
+        public void Job11_SilentRunExitsWithoutExportingWhenAxlCannotBeReached()
+        {
+            Env.Sql("ALTER TABLE EndUserAppServerMap RENAME TO EndUserAppServerMapOff");
+            try
+            {
+                Assert.DoesNotContain("(timeout)", SilentRun.Run(_run.Dir, Env.Server));
+            }
+            finally
+            {
+                Env.Sql("ALTER TABLE EndUserAppServerMapOff RENAME TO EndUserAppServerMap");
+            }
+            Assert.Single(Directory.GetFiles(_run.Dir, "CSV_Output_localhost_*.CSV"));
+        }
+
+        [Fact]
         public void Job8_SilentRunWithoutASavedLoginLogsTheErrorAndExits()
         {
             Assert.Contains("(error) no saved login found in settings.mdb for server [nosuchserver]", SilentRun.Run(_run.Dir, "nosuchserver"));
