@@ -794,83 +794,83 @@ namespace Calranex.Unity.Connection.UserDataDump
                 //rest need to be built up by special methods.
                 switch (currentItem.Id)
                 {
-                    case 1:
+                    case Items.Address:
                         //Address
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Address"].ToString());
                         break;
-                    case 103:
+                    case Items.After_Greeting_Action:
                         //After Greeting Action
                         GetValue_After_Greeting_Action();
                         break;
-                    case 2:
+                    case Items.Alias:
                         //Alias
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Alias"].ToString());
                         break;
-                    case 3:
+                    case Items.All_Alternate_Extensions:
                         //All alternate extensions
                         GetValue_All_Alternate_Extensions();
                         break;
-                    case 4:
+                    case Items.All_Alternate_MWI_Strings:
                         //All Alternate MWI strings
                         GetValue_All_Alteranate_Mwi_Strings();
                         break;
-                    case 87:
+                    case Items.Alternate_Notification_Devices:
                         //Alternate Notification Devices
                         GetValue_Alternate_Notification_Devices();
                         break;
-                    case 5:
+                    case Items.Base_Notification_Devices:
                         //Base Notification Devices
                         GetValue_Base_Notification_Devices();
                         break;
-                    case 6:
+                    case Items.Billing_ID:
                         //BillingID
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["BillingID"].ToString());
                         break;
-                    case 7:
+                    case Items.Building:
                         //Building
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Building"].ToString());
                         break;
-                    case 8:
+                    case Items.Busy_Action:
                         //Busy action
                         GetValue_Busy_Action();
                         break;
-                    case 9:
+                    case Items.Caller_Input_Key_Actions:
                         //Caller input key actions
                         GetValue_Caller_Input_Key_Actions();
                         break;
-                    case 73:
+                    case Items.Call_Manager_ID:
                         //CCM ID
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["ccmid"].ToString());
                         break;
-                    case 75:
+                    case Items.Call_Manager_ID_Sync_State:
                         //CCM ID Sync State
                         GetValue_Call_Manager_Id_Sync_State();
                         break;
-                    case 93:
+                    case Items.Call_Manager_ID_Type:
                         //CCM ID Type
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["CcmIdType"].ToString());
                         break;
-                    case 10:
+                    case Items.City:
                         //City
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["City"].ToString());
                         break;
-                    case 11:
+                    case Items.COS_Name:
                         //COS
                         AddItemToOutputLine(
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(
                                 "SELECT DisplayName from vw_COS WHERE ObjectID=?", false, "(error)",
                                 _dtSubscriber.Rows[0]["COSObjectID"]));
                         break;
-                    case 12:
-                    case 13:
+                    case Items.Count_of_new_voice_messages_in_the_last_24_hours:
+                    case Items.Count_of_new_voice_messages_in_the_last_7_days:
                         //Count of new voice messages (in last 24 hours or 7 days)
                         GetValue_Count_Of_New_Voice_Messages(currentItem);
                         break;
-                    case 14:
+                    case Items.Country:
                         //Country
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Country"].ToString());
                         break;
-                    case 15:
+                    case Items.Date_of_user_creation:
                         //Creation time
                         DateTime creation;
                         // CreationTime is parsed and shown as local time in the Informix date
@@ -885,111 +885,111 @@ namespace Calranex.Unity.Connection.UserDataDump
                             AddItemToOutputLine(_dtSubscriber.Rows[0]["CreationTime"].ToString());
                         }
                         break;
-                    case 16:
+                    case Items.Days_till_next_PW_change:
                         //Days till next PW change
                         GetValue_Days_Till_Next_Pw_Change();
                         break;
-                    case 17:
+                    case Items.Default_Playback_Volume:
                         //Default playback volume
                         GetValue_Default_Playback_Volume();
                         break;
-                    case 18:
+                    case Items.Department_name:
                         //Department
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Department"].ToString());
                         break;
-                    case 19:
+                    case Items.Display_Name:
                         //Display Name
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["DisplayName"].ToString());
                         break;
-                    case 20:
+                    case Items.EMAIL_Address_corporate_email:
                         //Email address
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["EmailAddress"].ToString());
                         break;
-                    case 21:
+                    case Items.Employee_ID:
                         //Employee ID
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["EmployeeID"].ToString());
                         break;
-                    case 22:
+                    case Items.Encryption_Type:
                         //Encryption Type
                         sqlQuery = "SELECT encryptiontype FROM vw_Credential WHERE CredentialType=4 AND UserObjectID=?";
                         AddItemToOutputLine(
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery,
                                 false, "(error)", _dtSubscriber.Rows[0]["ObjectID"]));
                         break;
-                    case 23:
+                    case Items.Failed_phone_login_attempts_in_the_last_7_days:
                         //Failed phone login attempts last 7 days
                         GetValue_Failed_Phone_Login_Attempts_Last_7_Days();
                         break;
-                    case 24:
+                    case Items.Failed_web_login_attempts_in_the_last_7_days:
                         //Failed web login attempts last 7 days
                         GetValue_Failed_Web_Login_Attempts_Last_7_Days();
                         break;
-                    case 25:
+                    case Items.First_Name:
                         //First name
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["FirstName"].ToString());
                         break;
-                    case 26:
+                    case Items.Greetings_Enabled:
                         //Greetings Enabled
                         GetValue_Greetings_Enabled();
                         break;
-                    case 92:
+                    case Items.Greeting_Source:
                         //Greetings Source
                         GetValue_Greetings_Source();
                         break;
-                    case 100:
+                    case Items.HTML_Notification_Device:
                         //HTML Notification device
                         GetValue_Html_Notification_Device();
                         break;
-                    case 27:
+                    case Items.Language:
                         //Language
                         GetValue_Language();
                         break;
-                    case 28:
+                    case Items.Last_Name:
                         //Last name
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["LastName"].ToString());
                         break;
-                    case 94:
+                    case Items.LDAP_ID:
                         //LDAP CCM PKID
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["LdapCcmPkid"].ToString());
                         break;
-                    case 95:
+                    case Items.LDAP_User_ID:
                         //LDAP CCM User Id
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["LdapCcmUserId"].ToString());
                         break;
-                    case 96:
+                    case Items.LDAP_Type:
                         //LDAP Type
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["LdapType"].ToString());
                         break;
-                    case 29:
+                    case Items.List_In_Directory:
                         //List in directory
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["ListInDirectory"].ToString());
                         break;
-                    case 30:
+                    case Items.Location_Name:
                         //Location
                         sqlQuery = "SELECT DisplayName FROM vw_Location WHERE ObjectID=?";
                         AddItemToOutputLine(
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery,
                                 false, "(error)", _dtSubscriber.Rows[0]["LocationObjectID"]));
                         break;
-                    case 31:
+                    case Items.Mailbox_deleted_message_count:
                         //Mailbox - deleted message count
                         GetValue_Mailbox_Deleted_Message_Count(mailDatabase);
                         break;
-                    case 32:
+                    case Items.Mailbox_oldest_unread_message_in_days:
                         //Mailbox - Oldest Unread message in days
                         GetValue_Mailbox_Oldest_Unread_Message_In_Days(mailDatabase);
                         break;
-                    case 33:
+                    case Items.Mailbox_read_message_count:
                         //Mailbox - read message count
                         GetValue_Mailbox_Read_Message_Count(mailDatabase);
                         break;
-                    case 34:
+                    case Items.Mailbox_read_secure_message_count:
                         //Mailbox - Read secure message count
                         GetValue_Mailbox_Read_Secure_Message_Count(mailDatabase);
                         break;
                     // The Send and Receive flags are the copy and receive settings. Quota is
-                    // driven by bytesize (case 37).
-                    case 35:
+                    // driven by bytesize (Mailbox_size_in_bytes).
+                    case Items.Mailbox_Send_Quota_in_bytes:
                         //Mailbox - Send   (controls copy setting - not mailbox quota issues)
                         sqlQuery = "SELECT send FROM " + mailDatabase +
                                    ":vw_mailbox WHERE MailboxObjectID=?";
@@ -998,7 +998,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                                 "(error)", _dtSubscriber.Rows[0]["MailboxID"].ToString()));
                         break;
 
-                    case 36:
+                    case Items.Mailbox_Send_Receive_Quota_in_bytes:
                         //Mailbox - Receive   (controls receive message setting - not mailbox quota issues)
                         sqlQuery = "SELECT receive FROM " + mailDatabase +
                                    ":vw_mailbox WHERE MailboxObjectID=?";
@@ -1007,7 +1007,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                                 "(error)", _dtSubscriber.Rows[0]["MailboxID"].ToString()));
                         break;
 
-                    case 37:
+                    case Items.Mailbox_size_in_bytes:
                         //Mailbox - bytes        (this is what determines mailbox quotas)
                         sqlQuery = "SELECT bytesize FROM " + mailDatabase +
                                    ":vw_mailbox WHERE MailboxObjectID=?";
@@ -1015,18 +1015,18 @@ namespace Calranex.Unity.Connection.UserDataDump
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery, false,
                                 "(error)", _dtSubscriber.Rows[0]["MailboxID"].ToString()));
                         break;
-                    case 38:
+                    case Items.Mailbox_store_name:
                         //Mailbox - which mailstore this mailbox is on
                         AddItemToOutputLine(mailDatabase);
                         break;
-                    case 39:
+                    case Items.Mailbox_unread_message_count:
                         //Mailbox - Unread message count
                         GetValue_Mailbox_Unread_Message_Count(mailDatabase);
                         break;
-                    case 40:
-                    case 41:
-                    case 85:
-                    case 86:
+                    case Items.Mailbox_unread_messages_older_than_30_days:
+                    case Items.Mailbox_unread_messages_older_than_60_days:
+                    case Items.Mailbox_unread_messages_older_than_7_days:
+                    case Items.Mailbox_Unread_messages_older_than_1_day:
                         //Mailbox - unread messages over 30 days old,
                         //60 days old,
                         //7 days old
@@ -1034,19 +1034,19 @@ namespace Calranex.Unity.Connection.UserDataDump
                         GetValue_Mailbox_Unread_Message_Counts(mailDatabase, currentItem);
 
                         break;
-                    case 89:
-                    case 90:
-                    case 91:
+                    case Items.Mailbox_read_messages_older_than_7_days:
+                    case Items.Mailbox_read_messages_older_than_30_days:
+                    case Items.Mailbox_read_messages_older_than_60_days:
                         //Mailbox - read messages over 7 days old,
                         //30 days old,
                         //60 days old,
                         GetValue_Mailbox_Read_Message_Counts(mailDatabase, currentItem);
                         break;
-                    case 42:
+                    case Items.Mailbox_unread_secure_message_count:
                         //Mailbox - unread secure messages
                         GetValue_Mailbox_Unread_Secure_Message_Count(mailDatabase);
                         break;
-                    case 43:
+                    case Items.Mailbox_Warning_Quota_in_bytes:
                         //Mailbox - warning
                         sqlQuery = "SELECT warning FROM " + mailDatabase +
                                    ":vw_mailbox WHERE MailboxObjectID=?";
@@ -1054,75 +1054,75 @@ namespace Calranex.Unity.Connection.UserDataDump
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery, false,
                                 "(error)", _dtSubscriber.Rows[0]["MailboxID"]));
                         break;
-                    case 44:
+                    case Items.Manager:
                         //Manager
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Manager"].ToString());
                         break;
-                    case 45:
+                    case Items.Maximum_Message_Length:
                         //Max message length
                         AddItemToOutputLine(_dtCallHandler.Rows[0]["MaxMsgLen"].ToString());
                         break;
-                    case 84:
+                    case Items.Message_Action_Settings:
                         //Message action settings
                         GetMessageActionSettings(_dtSubscriber.Rows[0]["ObjectId"].ToString());
                         break;
-                    case 77:
+                    case Items.Message_Playback_Speed:
                         //Playback Speed
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["speed"].ToString());
                         break;
-                    case 78:
+                    case Items.Message_Playback_Volume:
                         //Playback Volume
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["volume"].ToString());
                         break;
-                    case 99:
+                    case Items.Messages_Activity_Last_180_days:
                         //Messages marked read in last 180 days
                         GetValue_Messages_Marked_Read_Last_X_Days(180);
                         break;
-                    case 98:
+                    case Items.Messages_Activity_Last_90_days:
                         //Messages marked read in last 90 days
                         GetValue_Messages_Marked_Read_Last_X_Days(90);
                         break;
-                    case 97:
+                    case Items.Messages_Activity_Last_60_days:
                         //Messages marked read in last 60 days
                         GetValue_Messages_Marked_Read_Last_X_Days(60);
                         break;
-                    case 101:
+                    case Items.Message_Aging_Policy:
                         //Message Aging Policy
                         GetValue_MessageAgingPolicy(mailDatabase);
                         break;
-                    case 83:
-                        //Message options
+                    case Items.Using_Brief_Prompts:
+                        //Brief prompts
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["usebriefprompts"].ToString());
                         break;
-                    case 79:
-                        //MD5 encryption
+                    case Items.Password_Encryption_Type:
+                        //Web password (credential type 3)
                         GetEncryptionType(_dtSubscriber.Rows[0]["ObjectId"].ToString(), 3);
                         break;
-                    case 80:
-                        //SHA1 encryption
+                    case Items.PIN_Encryption_Type:
+                        //Phone PIN (credential type 4)
                         GetEncryptionType(_dtSubscriber.Rows[0]["ObjectId"].ToString(), 4);
                         break;
-                    case 46:
+                    case Items.Partition_Name:
                         //Partition
                         sqlQuery = "SELECT name FROM vw_Partition WHERE ObjectID=?";
                         AddItemToOutputLine(
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery,
                                 false, "(error)", _dtSubscriber.Rows[0]["PartitionObjectID"]));
                         break;
-                    case 74:
+                    case Items.Post_Greeting_Recording:
                         //Play post greeting
                         AddItemToOutputLine(_dtCallHandler.Rows[0]["PlayPostGreetingRecording"].ToString());
                         break;
 
-                    case 47:
+                    case Items.Postal_Code:
                         //Postal code
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["PostalCode"].ToString());
                         break;
-                    case 48:
+                    case Items.Primary_Extension:
                         //Primary extension
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["DTMFAccessID"].ToString());
                         break;
-                    case 49:
+                    case Items.Primary_MWI_Status:
                         //Primary mwi string
                         sqlQuery =
                             "SELECT MWIOn FROM vw_NotificationMWI WHERE DisplayName='MWI-1' AND SubscriberObjectID=?";
@@ -1130,7 +1130,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery, false,
                                 "(error)", _dtSubscriber.Rows[0]["ObjectID"]));
                         break;
-                    case 50:
+                    case Items.Primary_MWI_Extension:
                         //Primary mwi extension
                         sqlQuery =
                             "SELECT MWIExtension FROM vw_NotificationMWI WHERE DisplayName='MWI-1' AND SubscriberObjectID=?";
@@ -1139,7 +1139,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                                 "(error)", _dtSubscriber.Rows[0]["ObjectID"]));
 
                         break;
-                    case 104:
+                    case Items.Primary_MWI_Switch:
                         //Primary mwi Notification device
                         sqlQuery =
                             "SELECT MediaSwitchDisplayName FROM vw_NotificationMWI WHERE DisplayName='MWI-1' AND SubscriberObjectID=?";
@@ -1150,51 +1150,51 @@ namespace Calranex.Unity.Connection.UserDataDump
                         break;
 
 
-                    case 76:
+                    case Items.Prompt_Playback_Speed:
                         //Prompt speed
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["promptspeed"].ToString());
                         break;
-                    case 51:
+                    case Items.Public_Distribution_List_Membership:
                         //Public distribution list membership
                         GetValue_Public_Distribution_List_Membership();
                         break;
 
-                    case 52:
+                    case Items.Receive_Secure_Message_Setting:
                         //Receive secure message setting
                         GetValue_Receive_Secure_Message_Setting();
                         break;
-                    case 53:
+                    case Items.Rings_To_Wait:
                         //Rings to wait
                         GetValue_Rings_To_Wait();
                         break;
-                    case 54:
+                    case Items.Role_names_user_is_assigned:
                         //Role names that user is assigned
                         GetValue_Roll_Names_User_Is_Assigned();
                         break;
-                    case 55:
+                    case Items.Schedule_Name:
                         //Schedule (user assigned to)
                         sqlQuery = "SELECT DisplayName FROM vw_ScheduleSet WHERE ObjectID=?";
                         AddItemToOutputLine(
                             GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(sqlQuery,
                                 false, "(error)", _dtCallHandler.Rows[0]["ScheduleSetObjectID"]));
                         break;
-                    case 56:
+                    case Items.Send_Secure_Message_Setting:
                         //Send secure message setting
                         GetValue_Send_Secure_Message_Setting();
                         break;
-                    case 57:
+                    case Items.Set_for_First_Time_Enrollment:
                         //Setup for VM enrollment
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["ISSetForVMEnrollment"].ToString());
                         break;
-                    case 58:
+                    case Items.SMTP_Address_Connection_specific:
                         //SMTP address
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["SMTPAddress"].ToString());
                         break;
-                    case 59:
+                    case Items.State:
                         //State
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["State"].ToString());
                         break;
-                    case 60:
+                    case Items.Switch_Name:
                         //Switch
                         sqlQuery = "SELECT DisplayName FROM vw_MediaSwitch WHERE ObjectID=?";
                         AddItemToOutputLine(
@@ -1202,50 +1202,50 @@ namespace Calranex.Unity.Connection.UserDataDump
                                 false, "(error)", _dtSubscriber.Rows[0]["MediaSwitchObjectID"]));
                         break;
 
-                    case 61:
+                    case Items.Time_of_Last_Call:
                         //Time of last call
                         GetValue_Time_Of_Last_Call();
                         break;
-                    case 62:
+                    case Items.Time_of_last_password_change:
                         //Time of last password change
                         GetValue_Time_Of_Last_Passoword_Change();
                         break;
-                    case 102:
+                    case Items.Timezone:
                         //TimeZone
                         GetValue_Timezone();
                         break;
-                    case 63:
+                    case Items.Title:
                         //Title
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["Title"].ToString());
                         break;
-                    case 82:
+                    case Items.Total_Phone_Logins_Last_7_Days:
                         //Total Phone logins in last 7 days
                         GetValue_Total_Phone_Logins_Last_7_Days();
                         break;
-                    case 64:
-                        // Use Generic/Custom Opening Greeting
+                    case Items.Touchtone_conversation_name:
+                        //Touchtone conversation
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["conversationtui"].ToString());
                         break;
-                    case 65:
+                    case Items.Transfer_Number:
                         //Transfer number
                         GetValue_Transfer_Number();
                         break;
-                    case 66:
+                    case Items.Transfer_Numbers_All_Pass_Restriction_Table_Rules:
                         //Transfer rules passed restriction tables
                         CheckTransferRulesAgainstRestrictionTables(_dtCallHandler.Rows[0]["ObjectID"].ToString(),
                             _dtSubscriber.Rows[0]["CosObjectID"].ToString());
                         break;
-                    case 67:
+                    case Items.Transfer_Type:
                         //Transfer type
                         GetValue_Transfer_Type();
                         break;
-                    case 68:
-                        //Unlocked by administrator
+                    case Items.User_Lockout_Status:
+                        //PIN locked
                         GetValue_User_Lockout_Status();
 
                         break;
-                    case 69:
-                        //Unified messaging enabled
+                    case Items.Voice_Name_Recorded:
+                        //Voice name recorded
                         if (_dtSubscriber.Rows[0]["VoiceName"].ToString().Length < 1)
                         {
                             AddItemToOutputLine("0");
@@ -1256,14 +1256,14 @@ namespace Calranex.Unity.Connection.UserDataDump
                         }
 
                         break;
-                    case 70:
-                    case 71:
+                    case Items.Voice_Name_WAV_File_Alias_Voice_Name:
+                    case Items.Voice_Name_WAV_File_Primary_Extension:
                         //Voice name wav file
                         GetValue_Voice_Name_Wav_File(currentItem);
 
                         break;
-                    case 72:
-                        //Voice mail enabled
+                    case Items.Voice_recognition_input_style_being_used:
+                        //Voice recognition input
                         AddItemToOutputLine(_dtSubscriber.Rows[0]["UseVUI"].ToString());
                         break;
                     // An unknown Id writes no column, so the line comes out short for this item.
@@ -1336,25 +1336,25 @@ namespace Calranex.Unity.Connection.UserDataDump
                 switch (currentItem.Id)
                 {
                     //Mailbox items and the message aging policy
-                    case 31:
-                    case 32:
-                    case 33:
-                    case 34:
-                    case 35:
-                    case 36:
-                    case 37:
-                    case 38:
-                    case 39:
-                    case 40:
-                    case 41:
-                    case 42:
-                    case 43:
-                    case 85:
-                    case 86:
-                    case 89:
-                    case 90:
-                    case 91:
-                    case 101:
+                    case Items.Mailbox_deleted_message_count:
+                    case Items.Mailbox_oldest_unread_message_in_days:
+                    case Items.Mailbox_read_message_count:
+                    case Items.Mailbox_read_secure_message_count:
+                    case Items.Mailbox_Send_Quota_in_bytes:
+                    case Items.Mailbox_Send_Receive_Quota_in_bytes:
+                    case Items.Mailbox_size_in_bytes:
+                    case Items.Mailbox_store_name:
+                    case Items.Mailbox_unread_message_count:
+                    case Items.Mailbox_unread_messages_older_than_30_days:
+                    case Items.Mailbox_unread_messages_older_than_60_days:
+                    case Items.Mailbox_unread_secure_message_count:
+                    case Items.Mailbox_Warning_Quota_in_bytes:
+                    case Items.Mailbox_unread_messages_older_than_7_days:
+                    case Items.Mailbox_Unread_messages_older_than_1_day:
+                    case Items.Mailbox_read_messages_older_than_7_days:
+                    case Items.Mailbox_read_messages_older_than_30_days:
+                    case Items.Mailbox_read_messages_older_than_60_days:
+                    case Items.Message_Aging_Policy:
                         // Any one matching item is enough, so the scan stops at the first.
                         _includeMailstoreItems = true;
                         return;
@@ -2138,7 +2138,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             ItemsSettingsAccessDatabaseFunctions.ConnectionItemObject oItemObject)
         {
             TimeSpan hoursBack;
-            if (oItemObject.Id == 13)
+            if (oItemObject.Id == Items.Count_of_new_voice_messages_in_the_last_7_days)
             {
                 hoursBack = new TimeSpan(7, 0, 0, 0);
             }
@@ -2732,16 +2732,16 @@ namespace Calranex.Unity.Connection.UserDataDump
             TimeSpan hoursBack;
             switch (pItemObject.Id)
             {
-                case 40: //30 days old
+                case Items.Mailbox_unread_messages_older_than_30_days: //30 days old
                     hoursBack = new TimeSpan(30, 0, 0, 0);
                     break;
-                case 41:
+                case Items.Mailbox_unread_messages_older_than_60_days:
                     hoursBack = new TimeSpan(60, 0, 0, 0);
                     break;
-                case 85:
+                case Items.Mailbox_unread_messages_older_than_7_days:
                     hoursBack = new TimeSpan(7, 0, 0, 0); //7 days old
                     break;
-                case 86:
+                case Items.Mailbox_Unread_messages_older_than_1_day:
                     hoursBack = new TimeSpan(1, 0, 0, 0);
                     break;
                 default:
@@ -2779,13 +2779,13 @@ namespace Calranex.Unity.Connection.UserDataDump
             TimeSpan hoursBack;
             switch (pItemObject.Id)
             {
-                case 90: //30 days old
+                case Items.Mailbox_read_messages_older_than_30_days: //30 days old
                     hoursBack = new TimeSpan(30, 0, 0, 0);
                     break;
-                case 91:
+                case Items.Mailbox_read_messages_older_than_60_days:
                     hoursBack = new TimeSpan(60, 0, 0, 0);
                     break;
-                case 89:
+                case Items.Mailbox_read_messages_older_than_7_days:
                     hoursBack = new TimeSpan(7, 0, 0, 0); //7 days old
                     break;
                 default:
@@ -3205,7 +3205,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             string fileObjectName;
 
             //Filename on file system will be <Alias>_VOICE_NAME.WAV or <DTMFAccessId>.WAV
-            if (pItemObject.Id == 70)
+            if (pItemObject.Id == Items.Voice_Name_WAV_File_Alias_Voice_Name)
             {
                 //Alias.wav
                 fileObjectName = _dtSubscriber.Rows[0]["Alias"] + "_VOICE_NAME.WAV";
@@ -3377,7 +3377,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             // buttons are restored and no export starts; a silent run, with no one to press them,
             // exits.
             if (ItemsSettingsAccessDatabaseFunctions.IsItemIdChecked(
-                Page3_SelectOutputItems.Default.chkListItems, 75)) //75 = Call Manager ID Sync State
+                Page3_SelectOutputItems.Default.chkListItems, Items.Call_Manager_ID_Sync_State))
             {
                 Logger.Log("Checking AXL connectivity to support the Call Manager ID Sync State", true, true);
                 GlobalItems.AXLConnection = new ConnectionAXLFunctions(
