@@ -100,7 +100,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                         // Re-adding on top of the delete's parameter would shift the values.
                         pCommand.Parameters.Clear();
                         pCommand.Parameters.AddWithValue("ServerName", pServerName);
-                        pCommand.Parameters.AddWithValue("SelectedSettingsIDs", pObjectId);
+                        pCommand.Parameters.AddWithValue("UserObjectID", pObjectId);
 
                         try
                         {
@@ -567,7 +567,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             // ends.
             Logger.StopLogging();
 
-            if ((CurrentConnectionServer.CxnDbConnection) != null)
+            if (CurrentConnectionServer.CxnDbConnection != null)
             {
                 CurrentConnectionServer.CxnDbConnection.Close();
                 CurrentConnectionServer.CxnDbConnection.Dispose();

@@ -466,7 +466,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             _csvOutputFile.Dispose();
 
             // The log file name is read before StopLogging, and that name is opened below.
-            var csvDisk = Logger.CurrentLogFileName;
+            var logFileName = Logger.CurrentLogFileName;
             Logger.StopLogging();
             // In silent (scheduled) runs the email goes out and the program exits without any
             // prompt.
@@ -480,7 +480,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 MessageBox.Show("Complete - view log file now?", "Complete", MessageBoxButtons.YesNo) ==
                 DialogResult.Yes)
             {
-                Process.Start("notepad.exe", csvDisk);
+                Process.Start("notepad.exe", logFileName);
             }
 
             //View the completed CSV output file
@@ -512,7 +512,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         //-----------------------------
         private void SendEmailNotificationOfResults()
         {
-            string currentDay = Logger.MostRecentLogFileName;
+            string exportLogFileName = Logger.MostRecentLogFileName;
 
             //Start a new log
             Logger.StartLogging("DiagEmail", GlobalItems.CurrentConnectionServer.DatabaseServerName, 0);
@@ -539,17 +539,17 @@ namespace Calranex.Unity.Connection.UserDataDump
             string smtpServer;
             string smtpLogin;
             string smtpPassword;
-            int smtpMaxAttachmentSize;
+            int smtpPort;
             string emailSubject;
             string emailSenderEmailAddress;
             string recipients;
-            bool usePriorityHigh;
+            bool useSsl;
             bool useEmailNotificationEnabled;
 
             //Load email configuration from the Settings database.
             var emailInformationFetched = ExtendedSettingsAccessDatabaseFunctions.GetEmailNotificationSettings(
-                out smtpServer, out smtpLogin, out smtpPassword, out smtpMaxAttachmentSize, out emailSubject, out emailSenderEmailAddress, out recipients,
-                out useEmailNotificationEnabled, out usePriorityHigh);
+                out smtpServer, out smtpLogin, out smtpPassword, out smtpPort, out emailSubject, out emailSenderEmailAddress, out recipients,
+                out useEmailNotificationEnabled, out useSsl);
             // Sending needs both stored settings and the enabled flag. Either one missing ends the
             // email step quietly apart from the log line.
             if (!emailInformationFetched)
@@ -614,7 +614,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 {
                     Logger.Log("Compressing log file and csv for emailing", true, true);
                     zipFileCreated = CompressedFiles.CompressFilesToZip(csvFileZipname, false, "",
-                        _csvOutputFile.CurrentLogFileName, currentDay);
+                        _csvOutputFile.CurrentLogFileName, exportLogFileName);
                 }
                 else
                 {
@@ -633,8 +633,8 @@ namespace Calranex.Unity.Connection.UserDataDump
                 //Send email
                 if (
                     !EmailNotifications.SendMail(smtpServer, smtpLogin, smtpPassword,
-                        smtpMaxAttachmentSize, recipients, emailSubjectUpdated, emailBody,
-                        emailSenderEmailAddress, csvFileZipname, ref emailErrorMessage, usePriorityHigh, false))
+                        smtpPort, recipients, emailSubjectUpdated, emailBody,
+                        emailSenderEmailAddress, csvFileZipname, ref emailErrorMessage, useSsl, false))
                 {
                     Logger.Log("(error) Email notification of UDD output failed:" + emailErrorMessage, true, true,
                         false, false, false, true);
@@ -1296,11 +1296,11 @@ namespace Calranex.Unity.Connection.UserDataDump
         /// A stored credential 32 characters long is reported as MD5, the length of an MD5 hex
         /// digest. Any other non-empty length is reported as SHA1, and none as "(empty)".
         /// </summary>
-        private void GetEncryptionType(string pUserObjectId, Int32 pEncryptionType)
+        private void GetEncryptionType(string pUserObjectId, Int32 pCredentialType)
         {
             var encryptionData = GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(
                 "SELECT Credentials FROM vw_Credential WHERE UserObjectId=? and CredentialType=?", true, "",
-                pUserObjectId, pEncryptionType);
+                pUserObjectId, pCredentialType);
             if (string.IsNullOrEmpty(encryptionData))
             {
                 AddItemToOutputLine("(empty)");
