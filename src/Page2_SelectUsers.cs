@@ -202,8 +202,8 @@ namespace Calranex.Unity.Connection.UserDataDump
             dataGridViewUsers.ShowEditingIcon = false;
             dataGridViewUsers.Size = new Size(738, 285);
             dataGridViewUsers.TabIndex = 47;
-            dataGridViewUsers.CellClick += DataGridView1_CellClick;
-            dataGridViewUsers.CellDoubleClick += DataGridView1_CellDoubleClick;
+            dataGridViewUsers.CellClick += DataGridViewUsers_CellClick;
+            dataGridViewUsers.CellDoubleClick += DataGridViewUsers_CellDoubleClick;
 
             AutoScaleDimensions = new SizeF(6F, 13F);
             ClientSize = new Size(766, 456);
@@ -357,7 +357,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         /// </summary>
         private void ReloadData()
         {
-            InitalizeCsvDataTable();
+            InitializeCsvDataTable();
             lblUsersInGrid.Text = @"Users in grid: 0";
             checkSelectAll.Checked = false;
             comboSubscriberSelectionType.Items.Clear();
@@ -571,14 +571,14 @@ namespace Calranex.Unity.Connection.UserDataDump
                         MessageBox.Show(@"Only numbers are allowed for the low extension range value");
                         return;
                     }
-                    ulong highext;
-                    if (!ulong.TryParse(textExtHigh.Text, out highext))
+                    ulong highExtension;
+                    if (!ulong.TryParse(textExtHigh.Text, out highExtension))
                     {
                         MessageBox.Show(@"Only numbers are allowed for the high extension range value");
                         return;
                     }
                     // Equal bounds are allowed and select a single extension.
-                    if (lowExtension > highext || lowExtension < 0 || highext < 0)
+                    if (lowExtension > highExtension || lowExtension < 0 || highExtension < 0)
                     {
                         MessageBox.Show(@"The low extension value must be lower than the high extension value");
                         return;
@@ -593,7 +593,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                         "PartitionObjectID IS NOT NULL AND " +
                         "vw_GlobalUSer.IsTemplate = 0 AND " +
                         "DTMFAccessID::decimal BETWEEN " + lowExtension + " AND " +
-                        highext + " AND " + "LocationObjectID=?" +
+                        highExtension + " AND " + "LocationObjectID=?" +
                         "  GROUP BY ObjectID,Alias, FirstName, LastName, DisplayName, DTMFAccessID, LocationObjectID";
                     sqlParams = new object[] { GlobalItems.CurrentConnectionServer.PrimaryLocationObjectId };
                     break;
@@ -681,7 +681,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 return;
             }
             // The checkbox column is added after the query and moved to ordinal 0.
-            // DataGridView1_CellClick only toggles clicks in column index 0, so this column must
+            // DataGridViewUsers_CellClick only toggles clicks in column index 0, so this column must
             // stay first. Its cells start as DBNull, so rows begin unticked.
             var selectedColumn = new DataColumn();
             selectedColumn.DataType = Type.GetType("System.Boolean");
@@ -844,7 +844,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                 checkSelectAll.Checked = false;
                 // From here on the previous grid contents are gone, even if the header turns out
                 // to be invalid.
-                InitalizeCsvDataTable();
+                InitializeCsvDataTable();
                 _objectIdList.Clear();
                 string[] fields = csvParser.ReadFields();
                 if (fields == null)
@@ -873,11 +873,10 @@ namespace Calranex.Unity.Connection.UserDataDump
                         true, true, false, false, true);
                     return;
                 }
-                // This holds the header's last index, not its field count. A row is rejected only
-                // when it has fewer fields than the header. For example, with a 3-column header
-                // the value is 2, and a 2-field row gives 1 < 2, so it is logged as bad. Extra
-                // trailing fields are accepted.
-                var expectedFieldCount = fields.Length - 1;
+                // A row is rejected only when it has fewer fields than the header. For example,
+                // with a 3-column header the value is 2, and a 2-field row gives 1 < 2, so it is
+                // logged as bad. Extra trailing fields are accepted.
+                var expectedLastFieldIndex = fields.Length - 1;
                 using (var logger = new LoggingEx(Directory.GetParent(pCsvPath).ToString()))
                 {
                     logger.StartLogging(@"PARSING_FAILURES",
@@ -903,7 +902,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                             }
                             else
                             {
-                                if ((fields.Length - 1) < expectedFieldCount)
+                                if ((fields.Length - 1) < expectedLastFieldIndex)
                                 {
                                     badRows++;
                                     if (Debugger.IsAttached)
@@ -1137,7 +1136,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         /// case-insensitive and its column names are lower case, so lookups such as
         /// "LocationObjectID" in the fetched rows and "objectid" in the grid still match.
         /// </summary>
-        private void InitalizeCsvDataTable()
+        private void InitializeCsvDataTable()
         {
             _dataTableCsv.Clear();
             if (_dataTableCsv.Columns.Contains("selected")) // don't redefine columns - we would lose already saved columns
@@ -1198,7 +1197,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         /// A double-click on any cell of a data row toggles its selection. Header double-clicks
         /// have a negative row index and are ignored.
         /// </summary>
-        private void DataGridView1_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
+        private void DataGridViewUsers_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e != null && e.RowIndex >= 0)
             {
@@ -1217,7 +1216,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         /// A single click toggles only in the checkbox column at index 0. Clicks elsewhere just
         /// select the row.
         /// </summary>
-        private void DataGridView1_CellClick(object sender, DataGridViewCellEventArgs e)
+        private void DataGridViewUsers_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e.ColumnIndex != 0 || e.RowIndex < 0)
             {

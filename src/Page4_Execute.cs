@@ -78,7 +78,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         private ToolStripSeparator toolStripSeparator1;
         private ToolStripMenuItem mnuSaveSettings;
         internal Button buttonCancel;
-        private ToolStripMenuItem menuScheduledOptionsScheduleBackup;
+        private ToolStripMenuItem menuScheduledOptionsScheduleExport;
         private ToolStripMenuItem menuScheduledOptionsEmailNotifications;
         [System.Diagnostics.DebuggerStepThrough()]
         private void InitializeComponent()
@@ -92,7 +92,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             this.buttonOptions = new System.Windows.Forms.Button();
             this.contextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.menuScheduledRunOptions = new System.Windows.Forms.ToolStripMenuItem();
-            this.menuScheduledOptionsScheduleBackup = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuScheduledOptionsScheduleExport = new System.Windows.Forms.ToolStripMenuItem();
             this.menuScheduledOptionsEmailNotifications = new System.Windows.Forms.ToolStripMenuItem();
             this.menuDebugMode = new System.Windows.Forms.ToolStripMenuItem();
             this.menuPriority = new System.Windows.Forms.ToolStripMenuItem();
@@ -157,15 +157,15 @@ namespace Calranex.Unity.Connection.UserDataDump
             this.contextMenuStrip.ShowImageMargin = false;
             this.contextMenuStrip.Size = new System.Drawing.Size(199, 136);
             this.menuScheduledRunOptions.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.menuScheduledOptionsScheduleBackup,
+            this.menuScheduledOptionsScheduleExport,
             this.menuScheduledOptionsEmailNotifications});
             this.menuScheduledRunOptions.Name = "menuScheduledRunOptions";
             this.menuScheduledRunOptions.Size = new System.Drawing.Size(198, 22);
             this.menuScheduledRunOptions.Text = "Scheduled Run Options";
-            this.menuScheduledOptionsScheduleBackup.Name = "menuScheduledOptionsScheduleBackup";
-            this.menuScheduledOptionsScheduleBackup.Size = new System.Drawing.Size(225, 22);
-            this.menuScheduledOptionsScheduleBackup.Text = "Schedule Export";
-            this.menuScheduledOptionsScheduleBackup.Click += new System.EventHandler(this.MenuScheduledOptionsScheduleBackup_Click);
+            this.menuScheduledOptionsScheduleExport.Name = "menuScheduledOptionsScheduleExport";
+            this.menuScheduledOptionsScheduleExport.Size = new System.Drawing.Size(225, 22);
+            this.menuScheduledOptionsScheduleExport.Text = "Schedule Export";
+            this.menuScheduledOptionsScheduleExport.Click += new System.EventHandler(this.MenuScheduledOptionsScheduleExport_Click);
             this.menuScheduledOptionsEmailNotifications.Name = "menuScheduledOptionsEmailNotifications";
             this.menuScheduledOptionsEmailNotifications.Size = new System.Drawing.Size(225, 22);
             this.menuScheduledOptionsEmailNotifications.Text = "Configure Email Notification";
@@ -812,7 +812,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                         break;
                     case Items.All_Alternate_MWI_Strings:
                         //All Alternate MWI strings
-                        GetValue_All_Alteranate_Mwi_Strings();
+                        GetValue_All_Alternate_Mwi_Strings();
                         break;
                     case Items.Alternate_Notification_Devices:
                         //Alternate Notification Devices
@@ -1169,7 +1169,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                         break;
                     case Items.Role_names_user_is_assigned:
                         //Role names that user is assigned
-                        GetValue_Roll_Names_User_Is_Assigned();
+                        GetValue_Role_Names_User_Is_Assigned();
                         break;
                     case Items.Schedule_Name:
                         //Schedule (user assigned to)
@@ -1208,7 +1208,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                         break;
                     case Items.Time_of_last_password_change:
                         //Time of last password change
-                        GetValue_Time_Of_Last_Passoword_Change();
+                        GetValue_Time_Of_Last_Password_Change();
                         break;
                     case Items.Timezone:
                         //TimeZone
@@ -2920,9 +2920,9 @@ namespace Calranex.Unity.Connection.UserDataDump
             }
         }
 
-        //GetValue_Roll_Names_User_Is_Assigned method
+        //GetValue_Role_Names_User_Is_Assigned method
         //-------------------------------------------
-        private void GetValue_Roll_Names_User_Is_Assigned()
+        private void GetValue_Role_Names_User_Is_Assigned()
         {
             DataTable sqlTable;
             var returnValue = "";
@@ -3036,9 +3036,9 @@ namespace Calranex.Unity.Connection.UserDataDump
             }
         }
 
-        //GetValue_Time_Of_Last_Passoword_Change method
+        //GetValue_Time_Of_Last_Password_Change method
         //--------------------------------------------
-        private void GetValue_Time_Of_Last_Passoword_Change()
+        private void GetValue_Time_Of_Last_Password_Change()
         {
             DataTable sqlTable;
             DateTime timeChanged;
@@ -3249,9 +3249,9 @@ namespace Calranex.Unity.Connection.UserDataDump
             }
         }
 
-        //GetValue_All_Alteranate_Mwi_Strings method
+        //GetValue_All_Alternate_Mwi_Strings method
         //----------------------------------------
-        private void GetValue_All_Alteranate_Mwi_Strings()
+        private void GetValue_All_Alternate_Mwi_Strings()
         {
             int cntAlternateMwisFetched;
             DataTable sqlTable;
@@ -3485,7 +3485,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             FrmEmailConfiguration.Default.ShowDialog();
         }
 
-        private void MenuScheduledOptionsScheduleBackup_Click(object sender, EventArgs e)
+        private void MenuScheduledOptionsScheduleExport_Click(object sender, EventArgs e)
         {
             // The scheduled task re-runs this EXE with /Silent=[server], which drives the Shown
             // handler's hidden path.

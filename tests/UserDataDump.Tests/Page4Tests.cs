@@ -294,7 +294,7 @@ namespace UserDataDump.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", pConfig);
             try
             {
-                Ui.Do(() => Priv.Call(P4, "MenuScheduledOptionsScheduleBackup_Click", null, EventArgs.Empty));
+                Ui.Do(() => Priv.Call(P4, "MenuScheduledOptionsScheduleExport_Click", null, EventArgs.Empty));
             }
             finally
             {
