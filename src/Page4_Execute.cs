@@ -1538,7 +1538,7 @@ namespace Calranex.Unity.Connection.UserDataDump
             {
                 // Any nonzero DefaultBlocked counts as blocked. An unparseable value also counts
                 // as blocked (the branch above).
-                restrictionDefaultIsBlocked = (tmpInt == 0 ? false : true);
+                restrictionDefaultIsBlocked = tmpInt != 0;
             }
 
 
@@ -1639,12 +1639,7 @@ namespace Calranex.Unity.Connection.UserDataDump
 
                 // Match is unanchored, so the pattern only has to occur somewhere in the transfer
                 // string. True means the caller goes on to apply that pattern's Blocked flag.
-                var x = regexRestriction.Match(pTransferString);
-                if (x.Success)
-                {
-                    return true;
-                }
-                return false;
+                return regexRestriction.Match(pTransferString).Success;
             }
             catch (ArgumentNullException e)
             {
@@ -2750,8 +2745,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                     return;
             }
 
-            var createTimeBefore = _dateNow;
-            createTimeBefore = createTimeBefore.Subtract(hoursBack);
+            var createTimeBefore = _dateNow.Subtract(hoursBack);
             // The cutoff is _dateNow minus the span, converted to UTC. Only messages that arrived
             // strictly before it are counted.
             var dateBefore = createTimeBefore.ToUniversalTime().ToString(InformixDateFormatString);
@@ -2795,8 +2789,7 @@ namespace Calranex.Unity.Connection.UserDataDump
                     return;
             }
 
-            var createTimeBefore = _dateNow;
-            createTimeBefore = createTimeBefore.Subtract(hoursBack);
+            var createTimeBefore = _dateNow.Subtract(hoursBack);
             var dateBefore = createTimeBefore.ToUniversalTime().ToString(InformixDateFormatString);
             string sqlQuery = "SELECT count(*) FROM " + pMailDatabase +
                               ":vw_message WHERE seen='1' AND MailboxObjectID=? AND arrivalTime < ?";
