@@ -315,34 +315,34 @@ namespace Calranex.Unity.Connection.UserDataDump
             }
         }
 
-    /// <summary>
-    /// Returns false both when the ID is absent and when it is unchecked. Every entry must be a
-    /// ConnectionItemObject, or the cast throws.
-    /// </summary>
-    public static bool IsItemIdChecked(CheckedListBox pCheckedListBox, int pItemId)
-    {
-        if (pCheckedListBox == null)
+        /// <summary>
+        /// Returns false both when the ID is absent and when it is unchecked. Every entry must be a
+        /// ConnectionItemObject, or the cast throws.
+        /// </summary>
+        public static bool IsItemIdChecked(CheckedListBox pCheckedListBox, int pItemId)
         {
-            Logger.Log("(error) null value for pCheckedListBox passed into IsItemIDChecked on ItemAccessDatabaseFunctions.", true, true, false, false, false, false, false);
+            if (pCheckedListBox == null)
+            {
+                Logger.Log("(error) null value for pCheckedListBox passed into IsItemIDChecked on ItemAccessDatabaseFunctions.", true, true, false, false, false, false, false);
+                return false;
+            }
+
+            // Find the item with the ID.
+            for (var liloop = 0; liloop < pCheckedListBox.Items.Count; liloop++)
+            {
+                if (((ConnectionItemObject)pCheckedListBox.Items[liloop]).Id == pItemId)
+                {
+                    return pCheckedListBox.GetItemChecked(liloop);
+                }
+            }
+
             return false;
         }
 
-        // Find the item with the ID.
-        for (var liloop = 0; liloop < pCheckedListBox.Items.Count; liloop++)
-        {
-            if (((ConnectionItemObject)pCheckedListBox.Items[liloop]).Id == pItemId)
-            {
-                return pCheckedListBox.GetItemChecked(liloop);
-            }
-        }
-
-        return false;
-    }
-
-    /// <summary>
-    /// This function reads the items.mdb and dumps out all the ID values as constants
-    /// </summary>
-    public static void DumpItemValuesToClipboard()
+        /// <summary>
+        /// This function reads the items.mdb and dumps out all the ID values as constants
+        /// </summary>
+        public static void DumpItemValuesToClipboard()
         {
             // Builds C# constant lines of the form used in the Items class, one per row. For
             // example, "Display Name" with ID 19 becomes "public const int Display_Name = 19;".
