@@ -2854,7 +2854,7 @@ namespace Calranex.Unity.Connection.UserDataDump
         private void GetValue_Public_Distribution_List_Membership()
         {
             DataTable sqlTable;
-            var OutputDataline = "";
+            var outputDataLine = "";
             var fetchResult = GlobalItems.CurrentConnectionServer.DatabaseFunctions.FillDataTableBlocking(
                 "SELECT vw_distributionlist.Alias FROM vw_DistributionList INNER JOIN vw_DistributionListMember ON vw_DistributionListMember.DistributionListObjectID=vw_DistributionList.ObjectID WHERE vw_DistributionListMember.MemberUserObjectID=?",
                 out sqlTable, false, _dtSubscriber.Rows[0]["ObjectID"]);
@@ -2870,17 +2870,17 @@ namespace Calranex.Unity.Connection.UserDataDump
             //Now loop through and add the aliases - seperated by semicolon
             foreach (var sqlRow in sqlTable.Rows.Cast<DataRow>())
             {
-                if (OutputDataline.Length > 0)
+                if (outputDataLine.Length > 0)
                 {
-                    OutputDataline += ";" + sqlRow[0];
+                    outputDataLine += ";" + sqlRow[0];
                 }
                 else
                 {
-                    OutputDataline = sqlRow[0].ToString();
+                    outputDataLine = sqlRow[0].ToString();
                 }
             }
 
-            AddItemToOutputLine(OutputDataline);
+            AddItemToOutputLine(outputDataLine);
         }
 
         //GetValue_Rings_To_Wait method
